@@ -1,7 +1,6 @@
 using UnityEngine;
 using Unity.Services.Analytics;
 using Unity.Services.Core;
-using Unity.Services.Analytics.Internal;
 using System;
 
 

@@ -9,7 +9,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.Serialization;
 using System.Threading.Tasks;
-using Unity.Profiling;
 using System;
 using MireVio.DualMonitorApplication;
 using WebSocketSharp;

@@ -1,6 +1,7 @@
 using Unity.Services.Analytics;
 using Unity.Services.Core;
 using UnityEngine;
+namespace MireVio.Legacy;
 
 public class AnalyticsManager : MonoBehaviour
 {

@@ -5,6 +5,7 @@ using TriLibCore.Extensions;
 using TriLibCore.Interfaces;
 using UnityEngine;
 using UnityEngine.Events;
+namespace MireVio.Legacy;
 
 /// <summary>
 /// Per-model component that plays the model's clips and can put its skeleton back into the pose it

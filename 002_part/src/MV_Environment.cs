@@ -1,5 +1,6 @@
 using UnityEngine;
 using MireVio;
+namespace MireVio.Legacy;
 
 /// <summary>
 /// Keeps the environment on the camera pivot and scales it by the current view size relative to

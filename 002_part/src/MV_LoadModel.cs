@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TriLibCore;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using TriLibCore.Extensions;
 using MireVio;
@@ -15,6 +14,7 @@ using Crosstales.FB;
 using WebSocketSharp;
 using File = System.IO.File;
 using Path = System.IO.Path;
+namespace MireVio.Legacy;
 
 /// <summary>
 /// Runs in both windows: the control window (isLkg false) picks files and sends commands over the
@@ -107,6 +107,7 @@ public class MV_LoadModel : MonoBehaviour
 
     private void Start()
     {
+        uiController.mvl = this;
         ipc.OnMessageReceived += MessageReceived;
 
         if (TestNoIPC && testLoadModelPath != "")

@@ -2,6 +2,7 @@ using System;
 using MireVio;
 using UnityEngine;
 using UnityEngine.EventSystems;
+namespace MireVio.Legacy;
 
 /// <summary>
 /// Control window sends its mouse and touch state every frame; the display window feeds it into

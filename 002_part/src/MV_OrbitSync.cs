@@ -1,6 +1,7 @@
 using UnityEngine;
 using MireVio;
 using System;
+namespace MireVio.Legacy;
 
 /*This scripts syncs holocams together so that they look like they are orbiting the exact same place*/
 public class MV_OrbitSync : MonoBehaviour

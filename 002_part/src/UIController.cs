@@ -2,6 +2,7 @@ using MireVio;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+namespace MireVio.Legacy;
 
 public class UIController : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+namespace MireVio.Legacy;
 
 public class fps : MonoBehaviour
 {

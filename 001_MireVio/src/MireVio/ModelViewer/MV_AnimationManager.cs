@@ -3,9 +3,6 @@ using UnityEngine.Events;
 using System;
 using System.Threading.Tasks;
 
-public delegate void AnimationPlayCallback(string animationName);
-public delegate void StaticAnimationPlayCallback(MV_AnimationManager animations, string animationName);
-
 namespace MireVio.ModelViewer
 {
     [Serializable]

@@ -30,7 +30,7 @@ namespace MireVio.ModelViewer
         /// Pairs a name with the extension list for the file browser's open dialog. The name part
         /// always comes back as an empty string.
         /// </summary>
-        public static ExtensionFilter GetOSFileFilter(string[] fileExtensions)
+        public static ExtensionFilter GetOSFileFilter(this string[] fileExtensions)
         {
             return new ExtensionFilter(GetOSFileFilterString(fileExtensions), GetOSFileFilterArray(fileExtensions));
         }
@@ -59,7 +59,7 @@ namespace MireVio.ModelViewer
         /// Merges the extensions of all loaders in the order first seen. The duplicate check is
         /// case-sensitive, so ".obj" and ".OBJ" both stay. No loaders gives an empty array.
         /// </summary>
-        public static string[] GetAllFileSupportedExtensions(IEnumerable<IModelAssetLoader> loaders)
+        public static string[] GetAllFileSupportedExtensions(this IEnumerable<IModelAssetLoader> loaders)
         {
             List<string> extensions = new List<string>();
 

@@ -1,0 +1,9 @@
+namespace MireVio.ModelViewer
+{
+    /// <summary>
+    /// Marks a system that the ServiceLocator can hold.
+    /// </summary>
+    public interface ISystem
+    {
+    }
+}

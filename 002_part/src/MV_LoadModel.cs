@@ -363,8 +363,7 @@ public class MV_LoadModel : MonoBehaviour
                 // position is left alone then.
                 if (!float.IsNaN(bounds.extents.magnitude))
                 {
-                    _loadedGameObject.transform.position =
-                        new Vector3(-bounds.center.x, -bounds.center.y, -bounds.center.z);
+                    _loadedGameObject.transform.position -= bounds.center;
                 }
             }
 

@@ -71,8 +71,8 @@ namespace MireVio.ModelViewer.UI
         private void OnPlayAnimation(MV_AnimationManager animations, string animationName)
         {
             // The animation event is static and fires for every manager. This check keeps only
-            // managers in this scene, and only on the flat screen.
-            if(DualMonitorApplicationBaseIPC.GetInCurrentScene(animations.gameObject.scene) == dma && dma.Is2D)
+            // managers in this scene, so each screen follows the clip its active model plays.
+            if(DualMonitorApplicationBaseIPC.GetInCurrentScene(animations.gameObject.scene) == dma)
                 SetUpTotalAnimationTimeline();
         }
 

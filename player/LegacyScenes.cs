@@ -59,7 +59,6 @@ namespace MireVio.Player
             ui.loadingLkgText = Label("LoadingLkgText", ui.loadingPanel.transform, "Loading the display window...").gameObject;
             ui.loadingModelText = Label("LoadingModelText", ui.loadingPanel.transform, "Loading model...").gameObject;
             ui.loadingSpinner = Make("LoadingSpinner", ui.loadingPanel.transform);
-            ui.rotationAmount = 6f;
         }
 
         static void Build2D()
@@ -68,16 +67,13 @@ namespace MireVio.Player
             MV_LoadModel mvl = Viewer(false, ipc);
 
             GameObject pivot = Make("CameraPivot");
-            GameObject cameraObject = Make("Camera2D", pivot.transform);
-            cameraObject.tag = "MainCamera";
-            Camera camera2D = cameraObject.AddComponent<Camera>();
-            cameraObject.transform.localPosition = Vector3.back * 8.66f;
+            Camera camera2D = Camera2D(pivot.transform);
             MV_OrbitSync orbitSync = pivot.AddComponent<MV_OrbitSync>();
             orbitSync.ipc = ipc;
             orbitSync.camera2D = camera2D;
             orbitSync.size = 5f;
 
-            MV_Environment environment = Environment(false, pivot.transform, cameraObject.transform, null, orbitSync, null);
+            MV_Environment environment = Environment(false, pivot.transform, camera2D.transform, null, orbitSync, null);
             Make("Analytics").AddComponent<AnalyticsManager>();
 
             GameObject canvas = Make("Canvas");

@@ -85,16 +85,13 @@ namespace MireVio.Player
             MV_LoadModel mvl = Viewer(false, ipc);
 
             GameObject pivot = Make("CameraPivot");
-            GameObject cameraObject = Make("Camera2D", pivot.transform);
-            cameraObject.tag = "MainCamera";
-            Camera camera2D = cameraObject.AddComponent<Camera>();
-            cameraObject.transform.localPosition = Vector3.back * 8.66f;
+            Camera camera2D = Camera2D(pivot.transform);
             MV_OrbitSync orbitSync = pivot.AddComponent<MV_OrbitSync>();
             orbitSync.ipc = ipc;
             orbitSync.camera2D = camera2D;
             orbitSync.size = 5f;
 
-            MV_Environment environment = Environment(false, pivot.transform, cameraObject.transform, null, orbitSync);
+            MV_Environment environment = Environment(false, pivot.transform, camera2D.transform, null, orbitSync);
             mvl.environment = environment;
 
             AnalyticsManager analytics = Make("Analytics").AddComponent<AnalyticsManager>();

@@ -107,6 +107,11 @@ namespace MireVio.Player
                 output.WriteLine($"Could not read '{line.Trim()}': {ex.Message}");
                 return true;
             }
+            catch (Exception ex)
+            {
+                // As in Unity, an exception in a UI event's listener is logged and the player goes on.
+                Debug.LogException(ex);
+            }
             UnityStandIn.Player.Frame();
             return true;
         }

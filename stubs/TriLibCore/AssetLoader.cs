@@ -67,7 +67,7 @@ namespace TriLibCore
             }
             catch (Exception ex)
             {
-                onError?.Invoke(new ContextualizedError(ex, context));
+                onError?.Invoke(new ContextualizedError(ex));
                 return;
             }
             onProgress?.Invoke(context, 0.5f);
@@ -111,7 +111,6 @@ namespace TriLibCore
                     SkinnedMeshRenderer skinned = pair.Value.AddComponent<SkinnedMeshRenderer>();
                     skinned.sharedMesh = mesh;
                     skinned.bones = Enumerable.Range(0, pair.Key.Skin.JointsCount).Select(i => nodes[pair.Key.Skin.GetJoint(i).Joint].transform).ToArray();
-                    skinned.rootBone = skinned.bones.FirstOrDefault();
                 }
                 else
                 {
@@ -172,13 +171,10 @@ namespace TriLibCore
         {
             readonly Exception inner;
 
-            internal ContextualizedError(Exception inner, AssetLoaderContext context)
+            internal ContextualizedError(Exception inner)
             {
                 this.inner = inner;
-                Context = context;
             }
-
-            public AssetLoaderContext Context { get; }
 
             public Exception GetInnerException() => inner;
 

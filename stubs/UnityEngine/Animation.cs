@@ -27,7 +27,6 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public bool isPlaying => states.Any(s => s.playing);
-        public int GetClipCount() => states.Count;
 
         public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
 
@@ -143,10 +142,8 @@ namespace UnityEngine.Playables
         }
 
         public bool IsValid() => data != null && !data.destroyed;
-        public bool IsPlaying() => IsValid() && data.playing;
         public void SetTimeUpdateMode(DirectorUpdateMode value) => data.updateMode = value;
         public void Play() => data.playing = true;
-        public void Stop() => data.playing = false;
 
         public void Destroy()
         {

@@ -246,7 +246,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public bool isLoaded => data != null && SceneManager.loaded.Contains(data);
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data.roots.ToArray();
 
         internal IEnumerable<GameObject> AllObjects()

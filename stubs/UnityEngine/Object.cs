@@ -45,13 +45,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject go)
-                go.DestroyNow();
-            else if (obj is Component c)
-                c.DestroyNow();
-        }
     }
 
     public class ScriptableObject : Object
@@ -63,10 +56,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal Scene ownScene;
         bool activeSelf0 = true;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -210,15 +199,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            Lifecycle.StartCoroutine(this, routine);
-            return new Coroutine();
-        }
-    }
-
-    public sealed class Coroutine
-    {
     }
 
     public class Transform : Component, IEnumerable
@@ -247,8 +227,6 @@ namespace UnityEngine
         }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

@@ -22,7 +22,6 @@ namespace UnityStandIn
             Lifecycle.Reset();
             GraphData.Live.Clear();
             Time.frameCount = 0;
-            Time.time = 0f;
             Application.targetFrameRate = 60;
             Screen.Reset();
             Input.Reset();
@@ -37,7 +36,6 @@ namespace UnityStandIn
         public static void Frame()
         {
             Time.frameCount++;
-            Time.time += Time.deltaTime;
             Lifecycle.Frame();
             GraphData.Tick();
             Input.EndFrame();

@@ -44,16 +44,8 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType
-    {
-        Spot,
-        Directional,
-        Point
-    }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Spot;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
@@ -87,9 +79,10 @@ namespace UnityEngine
 
     public static class DynamicGI
     {
-        public static int environmentUpdates { get; private set; }
-
-        public static void UpdateEnvironment() => environmentUpdates++;
+        /// <summary>Nothing is rendered, so there is no lighting to refresh.</summary>
+        public static void UpdateEnvironment()
+        {
+        }
     }
 
     public static class LayerMask
@@ -156,13 +149,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material material { get; set; }
-        public Material sharedMaterial
-        {
-            get => material;
-            set => material = value;
-        }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
         protected virtual Mesh RenderedMesh => GetComponent<MeshFilter>()?.mesh;
@@ -191,7 +178,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public Mesh sharedMesh { get; set; }
 
         protected override Mesh RenderedMesh => sharedMesh;

@@ -39,7 +39,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
 
         public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = 60;
 
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
@@ -51,13 +50,10 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
-        public static bool fullScreen { get; private set; }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
 
         internal static void Reset() => SetResolution(1280, 720, false);
@@ -66,7 +62,6 @@ namespace UnityEngine
     public static class Time
     {
         public static int frameCount { get; internal set; }
-        public static float time { get; internal set; }
 
         /// <summary>One frame at the target frame rate.</summary>
         public static float deltaTime => 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);

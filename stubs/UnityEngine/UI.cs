@@ -16,8 +16,6 @@ namespace UnityEngine.Events
         protected readonly List<Delegate> persistent = new List<Delegate>();
         protected readonly List<Delegate> runtime = new List<Delegate>();
 
-        public int GetPersistentEventCount() => persistent.Count;
-
         public void RemoveAllListeners() => runtime.Clear();
 
         protected IEnumerable<Delegate> Listeners()
@@ -32,7 +30,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
         public void AddPersistentListener(UnityAction call) => persistent.Add(call);
 
         public void Invoke()
@@ -45,7 +42,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
         public void AddPersistentListener(UnityAction<T0> call) => persistent.Add(call);
 
         public void Invoke(T0 arg0)
@@ -165,10 +161,6 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;

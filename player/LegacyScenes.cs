@@ -53,12 +53,9 @@ namespace MireVio.Player
         /// <summary>
         /// The loading panel; the display window's controller shows it too when a model loads.
         /// </summary>
-        static void LoadingPanel(UIController ui, Transform parent)
+        static void SetLoadingPanel(UIController ui, Transform parent)
         {
-            ui.loadingPanel = Make("LoadingPanel", parent);
-            ui.loadingLkgText = Label("LoadingLkgText", ui.loadingPanel.transform, "Loading the display window...").gameObject;
-            ui.loadingModelText = Label("LoadingModelText", ui.loadingPanel.transform, "Loading model...").gameObject;
-            ui.loadingSpinner = Make("LoadingSpinner", ui.loadingPanel.transform);
+            (ui.loadingPanel, ui.loadingLkgText, ui.loadingModelText, ui.loadingSpinner) = LoadingPanel(parent);
         }
 
         static void Build2D()
@@ -105,12 +102,8 @@ namespace MireVio.Player
             ui.playIcon = new Sprite { name = "PlayIcon" };
             ui.pauseIcon = new Sprite { name = "PauseIcon" };
 
-            LoadingPanel(ui, root);
-
-            ui.unableToConnectPanel = Make("UnableToConnectPanel", root, false);
-            Label("UnableToConnectText", ui.unableToConnectPanel.transform, "No display was found. Check its cables and power, then retry.");
-            Button("TryReloadCalibrationButton", ui.unableToConnectPanel.transform, ui.TryReloadCalibrationButton);
-            Button("TroubleshootingButton", ui.unableToConnectPanel.transform, ui.OpenTroubleShootingGuide);
+            SetLoadingPanel(ui, root);
+            ui.unableToConnectPanel = UnableToConnectPanel(root, ui.TryReloadCalibrationButton, ui.OpenTroubleShootingGuide);
 
             ui.importFailedScreen = Make("ImportFailedScreen", root, false);
             ui.importFailedReasonText = Label("ImportFailedReasonText", ui.importFailedScreen.transform, "The model could not be imported.");
@@ -134,16 +127,13 @@ namespace MireVio.Player
             orbitSync.ipc = ipc;
             orbitSync.isLkg = true;
 
-            GameObject cursorObject = Make("Cursor3D");
-            mvl.cursor3D = cursorObject.AddComponent<Cursor3D>();
-            mvl.cursor3D.cursorGameObject = Make("Cursor", cursorObject.transform, false);
-            mvl.cursor3D.enabled = false;
+            mvl.cursor3D = Cursor();
 
             MV_Environment environment = Environment(true, cameraObject.transform, null, hologramCamera, orbitSync, ipc);
 
             GameObject uiObject = Make("DisplayUI");
             UIController ui = uiObject.AddComponent<UIController>();
-            LoadingPanel(ui, uiObject.transform);
+            SetLoadingPanel(ui, uiObject.transform);
             ui.animationTotalTime = Label("AnimationTotalTime", uiObject.transform);
             ui.isLKG = true;
             ui.hologramCamera = hologramCamera;

@@ -134,15 +134,8 @@ namespace MireVio.Player
             timeline.Set("animationTimeline", animationTimeline).Set("animationCurrentTime", currentTime).Set("animationTotalTime", totalTime)
                 .Set("playIcon", playIcon).Set("pauseIcon", pauseIcon).Set("playPauseButton", playPauseButton);
 
-            GameObject loadingPanel = Make("LoadingPanel", root);
-            GameObject loadingLkgText = Label("LoadingLkgText", loadingPanel.transform, "Loading the display window...").gameObject;
-            GameObject loadingModelText = Label("LoadingModelText", loadingPanel.transform, "Loading model...").gameObject;
-            GameObject loadingSpinner = Make("LoadingSpinner", loadingPanel.transform);
-
-            GameObject unableToConnectPanel = Make("UnableToConnectPanel", root, false);
-            Label("UnableToConnectText", unableToConnectPanel.transform, "No display was found. Check its cables and power, then retry.");
-            Button("TryReloadCalibrationButton", unableToConnectPanel.transform, ui.TryReloadCalibrationButton);
-            Button("TroubleshootingButton", unableToConnectPanel.transform, ui.OpenTroubleShootingGuide);
+            var (loadingPanel, loadingLkgText, loadingModelText, loadingSpinner) = LoadingPanel(root);
+            GameObject unableToConnectPanel = UnableToConnectPanel(root, ui.TryReloadCalibrationButton, ui.OpenTroubleShootingGuide);
 
             GameObject importFailedScreen = Make("ImportFailedScreen", root, false);
             Label("ImportFailedText", importFailedScreen.transform, "The model could not be imported.");
@@ -181,10 +174,7 @@ namespace MireVio.Player
             orbitSync.ipc = ipc;
             orbitSync.isLkg = true;
 
-            GameObject cursorObject = Make("Cursor3D");
-            Cursor3D cursor3D = cursorObject.AddComponent<Cursor3D>();
-            cursor3D.cursorGameObject = Make("Cursor", cursorObject.transform, false);
-            cursor3D.enabled = false;
+            Cursor3D cursor3D = Cursor();
 
             MV_Environment environment = Environment(true, cameraObject.transform, null, hologramCamera, orbitSync);
             mvl.environment = environment;

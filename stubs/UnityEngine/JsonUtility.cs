@@ -37,7 +37,17 @@ namespace UnityEngine
             return (T)ReadObject(typeof(T), node);
         }
 
-        static IEnumerable<FieldInfo> Fields(Type type)
+        static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+
+        /// <summary>The serialized fields of a type, looked up once: messages are written every frame.</summary>
+        static FieldInfo[] Fields(Type type)
+        {
+            if (!fields.TryGetValue(type, out FieldInfo[] found))
+                fields[type] = found = FindFields(type).ToArray();
+            return found;
+        }
+
+        static IEnumerable<FieldInfo> FindFields(Type type)
         {
             List<Type> chain = new List<Type>();
             for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)

@@ -9,8 +9,9 @@ namespace MireVio.ModelViewer
     {
         public void SetupModelInScene(GameObject model, string[] animationNames, ModelLoadContext context)
         {
-            if (Camera.main != null)
-                Camera.main.FitToBounds2(model, 3);
+            Camera camera = Camera.main;
+            if (camera != null)
+                camera.FitToBounds2(model, 3);
 
             MV_AnimationManager animations = model.AddComponent<MV_AnimationManager>();
             animations.SetupAnimations(animationNames, context.godClass.ipc, context.godClass.isLkg);

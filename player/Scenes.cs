@@ -139,7 +139,8 @@ namespace MireVio.Player
 
             GameObject importFailedScreen = Make("ImportFailedScreen", root, false);
             Label("ImportFailedText", importFailedScreen.transform, "The model could not be imported.");
-            GameObject loadModelFailedScreen = Make("LoadModelFailedScreen", root, false);
+            Button("CloseButton", importFailedScreen.transform, () => ui.ImportFailedScreen(false));
+            GameObject loadModelFailedScreen = Make("LoadModelFailedScreen", importFailedScreen.transform, false);
             TMP_Text loadModelFailedReason = Label("LoadModelFailedReasonText", loadModelFailedScreen.transform);
 
             GameObject optOutPanel = Make("OptOutPanel", root, false);

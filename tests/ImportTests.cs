@@ -159,15 +159,17 @@ namespace MireVio.Tests
                 };
                 foreach (string[] failure in cases)
                 {
-                    Object("LoadModelFailedScreen").SetActive(false);
                     Import(failure[0]);
 
-                    Assert.True(Shown("LoadModelFailedScreen"), failure[0]);
+                    Assert.True(Shown("ImportFailedScreen") && Shown("LoadModelFailedScreen"), failure[0]);
                     Assert.Matches(failure[1], Get<TMP_Text>("LoadModelFailedReasonText").text);
                     Assert.False(Shown("LoadingPanel"));
                     Assert.True(Get<Button>("ImportButton").interactable);
                     Assert.Equal(0, Viewer(0).ImportedModelCount);
                     Assert.Equal(0, Viewer(1).ImportedModelCount);
+
+                    Run("click CloseButton");
+                    Assert.False(Shown("ImportFailedScreen") || Shown("LoadModelFailedScreen"));
                 }
             }
             finally

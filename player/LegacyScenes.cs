@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using static MireVio.Player.SceneKit;
@@ -77,8 +78,11 @@ namespace MireVio.Player
             UIController ui = canvas.AddComponent<UIController>();
             Transform root = canvas.transform;
 
-            MV_MouseInputPasser inputPasser = Make("View2D", root).AddComponent<MV_MouseInputPasser>();
+            EventTrigger view2D = View2D(root);
+            MV_MouseInputPasser inputPasser = view2D.gameObject.AddComponent<MV_MouseInputPasser>();
             inputPasser.ipc = ipc;
+            view2D.pointerEnter.AddPersistentListener(inputPasser.OnPointerEnter);
+            view2D.pointerExit.AddPersistentListener(inputPasser.OnPointerExit);
 
             ui.importButton = Button("ImportButton", root, () => mvl.LoadModel(""));
             Text fpsText = Make("FPSText", root).AddComponent<Text>();

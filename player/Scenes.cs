@@ -3,6 +3,7 @@ using MireVio.ModelViewer;
 using MireVio.ModelViewer.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using static MireVio.Player.SceneKit;
@@ -101,8 +102,11 @@ namespace MireVio.Player
             AnimationTimelineUI timeline = canvas.AddComponent<AnimationTimelineUI>();
             Transform root = canvas.transform;
 
-            MV_MouseInputPasser inputPasser = Make("View2D", root).AddComponent<MV_MouseInputPasser>();
+            EventTrigger view2D = View2D(root);
+            MV_MouseInputPasser inputPasser = view2D.gameObject.AddComponent<MV_MouseInputPasser>();
             inputPasser.ipc = ipc;
+            view2D.pointerEnter.AddPersistentListener(inputPasser.OnPointerEnter);
+            view2D.pointerExit.AddPersistentListener(inputPasser.OnPointerExit);
 
             Button importButton = Button("ImportButton", root, () => ui.InspectorLoadModel(""));
             GameObject lkgViewObject = Make("LKGViewController");

@@ -161,7 +161,7 @@ namespace MireVio.Tests
         {
             StartWithModel();
 
-            Run("mouse 100 100", "press 0", "mouse 160 120", "release 0", "wait 3");
+            Run("mouse 400 100", "press 0", "mouse 460 120", "release 0", "wait 3");
 
             Transform hologram = Object("HologramCamera", 1).transform;
             Quaternion expected = Quaternion.AngleAxis(15f, Vector3.up) * Quaternion.AngleAxis(-5f, new Vector3(1f, 0f, 0f));
@@ -192,19 +192,18 @@ namespace MireVio.Tests
         }
 
         [Fact]
-        public void ScrollReachesDisplayOnlyWhilePointerIsOverThe2DView()
+        public void DragAndScrollReachDisplayOnlyWhenTheyStartOverThe2DView()
         {
             StartWithModel();
-            MV_MouseInputPasser view = Get<MV_MouseInputPasser>("View2D");
-            HologramCamera hologram = Get<HologramCamera>("HologramCamera", 1);
+            Transform hologram = Object("HologramCamera", 1).transform;
 
-            view.OnPointerExit(null);
-            Run("scroll 0.5", "wait 2");
-            Assert.Equal(10f, hologram.CameraProperties.Size, 3);
+            Run("mouse 100 300", "press 0", "mouse 160 320", "release 0", "scroll 0.5", "wait 3");
+            Assert.True(hologram.rotation == Quaternion.identity, $"display camera at {hologram.rotation}");
+            Assert.Equal(10f, Get<HologramCamera>("HologramCamera", 1).CameraProperties.Size, 3);
 
-            view.OnPointerEnter(null);
-            Run("scroll 0.5", "wait 2");
-            Assert.Equal(10f * MathF.Exp(-0.5f), hologram.CameraProperties.Size, 3);
+            Run("mouse 400 300", "press 0", "mouse 100 300", "mouse 40 320", "release 0", "mouse 0 0", "wait 3");
+            Quaternion expected = Quaternion.AngleAxis(-90f, Vector3.up) * Quaternion.AngleAxis(-5f, new Vector3(1f, 0f, 0f));
+            Assert.True(hologram.rotation == expected, $"display camera at {hologram.rotation}");
         }
 
         [Fact]

@@ -166,7 +166,13 @@ namespace MireVio.Tests
             Assert.InRange(Get<Light>("Spotlight", 0).intensity, 2.999f, 3.001f);
             Assert.InRange(Get<Light>("Spotlight", 1).intensity, 2.999f, 3.001f);
 
-            Run("mouse 100 100", "press 0", "mouse 160 120", "release 0", "wait 3");
+            Run("mouse 100 300", "press 0", "mouse 160 320", "release 0", "scroll 0.5", "wait 3");
+            Assert.True(Object("HologramCamera", 1).transform.rotation == Quaternion.identity);
+            Assert.Equal(5f, Get<HologramCamera>("HologramCamera", 1).CameraProperties.Size, 3);
+            Assert.Equal(new[] { "POINTER ENTER", "POINTER EXIT" }, Logs.Where(l => l.StartsWith("POINTER")));
+
+            Run("mouse 400 100", "press 0", "mouse 460 120", "release 0", "wait 3");
+            Assert.Equal(new[] { "POINTER ENTER", "POINTER EXIT", "POINTER ENTER" }, Logs.Where(l => l.StartsWith("POINTER")));
             Quaternion hologram = Object("HologramCamera", 1).transform.rotation;
             Assert.True(Dot(Quaternion.identity, hologram) < 0.9999f);
             Assert.True(Dot(hologram, Object("CameraPivot").transform.rotation) > 1f - 1e-5f);

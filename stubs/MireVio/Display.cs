@@ -81,8 +81,8 @@ namespace MireVio
     }
 
     /// <summary>
-    /// Orbits its object (the HologramCamera's) from the static Input: a drag with button 0 turns
-    /// it, scrolling changes the HologramCamera's size.
+    /// Orbits its object (the HologramCamera's) from the static Input: a drag that starts on button
+    /// 0's down and goes on while it is held turns it, scrolling changes the HologramCamera's size.
     /// </summary>
     public class OrbitControl : MonoBehaviour
     {
@@ -107,22 +107,22 @@ namespace MireVio
         void Update()
         {
             RemoteInput input = Input;
-            if (input._mouseButton[0])
+            if (input._mouseButtonDown[0])
             {
-                if (dragging)
-                {
-                    Vector3 delta = input._mousePosition - lastMousePosition;
-                    Quaternion yaw = Quaternion.AngleAxis(delta.x * degreesPerPixel, Vector3.up);
-                    Quaternion pitch = Quaternion.AngleAxis(-delta.y * degreesPerPixel, new Vector3(1f, 0f, 0f));
-                    transform.rotation = yaw * transform.rotation * pitch;
-                }
                 dragging = true;
-                lastMousePosition = input._mousePosition;
+            }
+            else if (dragging && input._mouseButton[0])
+            {
+                Vector3 delta = input._mousePosition - lastMousePosition;
+                Quaternion yaw = Quaternion.AngleAxis(delta.x * degreesPerPixel, Vector3.up);
+                Quaternion pitch = Quaternion.AngleAxis(-delta.y * degreesPerPixel, new Vector3(1f, 0f, 0f));
+                transform.rotation = yaw * transform.rotation * pitch;
             }
             else
             {
                 dragging = false;
             }
+            lastMousePosition = input._mousePosition;
 
             HologramCamera hologramCamera = GetComponent<HologramCamera>();
             if (input._mouseScrollChange != 0f && hologramCamera != null)

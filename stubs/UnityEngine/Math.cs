@@ -1,4 +1,4 @@
-// Stand-in for Unity's math types (Vector2, Vector3, Quaternion, Color, Bounds, Mathf): called members only.
+// Stand-in for Unity's math types (Vector2, Vector3, Quaternion, Color, Rect, Bounds, Mathf): called members only.
 using System;
 using System.Globalization;
 using Num = System.Numerics;
@@ -150,6 +150,24 @@ namespace UnityEngine
         }
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", r, g, b, a);
+    }
+
+    public struct Rect
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public bool Contains(Vector3 point) => point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
     }
 
     public struct Bounds

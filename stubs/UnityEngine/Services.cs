@@ -82,7 +82,10 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>Pointer state, set by the player's commands; button down and up last one frame.</summary>
+    /// <summary>
+    /// Pointer state, set by the player's commands; the pointer starts in the middle of the screen,
+    /// and button down and up last one frame.
+    /// </summary>
     public static class Input
     {
         internal static readonly bool[] held = new bool[5];
@@ -112,7 +115,7 @@ namespace UnityEngine
             Array.Clear(held);
             EndFrame();
             touches.Clear();
-            mousePosition = Vector3.zero;
+            mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         }
     }
 

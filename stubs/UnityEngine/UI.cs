@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI (UnityEvent, Text, Image, Button, Slider, Toggle), TextMesh Pro's TMP_Text and TMP_Dropdown, and EventSystems: state and events only.
+// Stand-in for Unity's UI (UnityEvent, Text, Image, Button, Slider, Toggle), TextMesh Pro's TMP_Text and TMP_Dropdown, and EventSystems' BaseEventData and EventTrigger: state and events only.
 using System;
 using System.Collections.Generic;
 
@@ -54,8 +54,32 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
+    using UnityEngine.Events;
+
     public class BaseEventData
     {
+    }
+
+    /// <summary>
+    /// Sits on a UI object that covers screenRect (pixels from the bottom left, as mousePosition)
+    /// and each frame reports the pointer entering or leaving it, as the EventSystem does.
+    /// </summary>
+    public class EventTrigger : MonoBehaviour
+    {
+        public Rect screenRect;
+        public readonly UnityEvent<BaseEventData> pointerEnter = new UnityEvent<BaseEventData>();
+        public readonly UnityEvent<BaseEventData> pointerExit = new UnityEvent<BaseEventData>();
+
+        bool isPointerOver;
+
+        void Update()
+        {
+            if (screenRect.Contains(Input.mousePosition) != isPointerOver)
+            {
+                isPointerOver = !isPointerOver;
+                (isPointerOver ? pointerEnter : pointerExit).Invoke(new BaseEventData());
+            }
+        }
     }
 }
 

@@ -187,8 +187,11 @@ namespace MireVio.Tests
             float p = (HologramCamera.ConnectedScreenAspect - 0.5625f) / (1.7778f - 0.5625f);
             Assert.Equal(45f + 7f * p, Get<Light>("Spotlight", 1).spotAngle, 3);
             Assert.Equal(-11.5f * p, Object("Spotlight", 1).transform.localPosition.x, 3);
-            Assert.Equal(45f, Get<Light>("Spotlight", 0).spotAngle, 3);
-            Assert.Equal(0f, Object("Spotlight", 0).transform.localPosition.x, 3);
+            // The 2D window starts while calibrations load, and adapts once they have, its
+            // environment then at size 5.
+            float p2D = (1200f / 800f - 0.5625f) / (1.7778f - 0.5625f);
+            Assert.Equal(45f + 7f * p2D, Get<Light>("Spotlight", 0).spotAngle, 3);
+            Assert.Equal(-11.5f * p2D / Size, Object("Spotlight", 0).transform.localPosition.x, 3);
         }
 
         [Fact]

@@ -78,8 +78,12 @@ public class MV_Environment : MonoBehaviour
         {
             spotLightInitialRange = spotLight.range;
             initialSpotAngle = spotLight.spotAngle;
-            // Runs once at start; it is skipped if the display system is still loading at this
-            // point, because SetSpotlightFromAspect returns early.
+            // Runs once at start, after the display system has loaded, because
+            // SetSpotlightFromAspect returns early while it is still loading.
+            while (LKGDisplaySystem.IsLoading)
+            {
+                yield return null;
+            }
             SetSpotlightFromAspect();
         }
 

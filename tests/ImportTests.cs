@@ -111,6 +111,12 @@ namespace MireVio.Tests
             Assert.Equal(Vector3.zero, hologram.transform.position);
             Assert.Equal(Quaternion.identity, hologram.transform.rotation);
             Assert.Equal(10f, hologram.CameraProperties.Size);
+
+            // A model without an animation manager offers only "None".
+            new GameObject("plain").transform.SetParent(Object("ModelHolder").transform, false);
+            Viewer(0).SetModelActive(2);
+            Assert.False(Shown("AnimationPanel"));
+            Assert.Equal(new[] { "None" }, Options("AnimationDropdown"));
         }
 
         [Fact]

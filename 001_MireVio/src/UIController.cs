@@ -332,13 +332,13 @@ public class UIController : MonoBehaviour
 
     public void PopulateAnimationDropdown(GameObject model)
     {
-        // GetComponent is called without a null check, so the model must not be null and must
-        // carry an MV_AnimationManager. OnActiveModelChanged can pass a null ActiveModel here.
-        MV_AnimationManager animManager = model.GetComponent<MV_AnimationManager>();
+        // A null model, which OnActiveModelChanged can pass, or one without an
+        // MV_AnimationManager lists only "None".
+        MV_AnimationManager animManager = model != null ? model.GetComponent<MV_AnimationManager>() : null;
 
         List<TMP_Dropdown.OptionData> options = new List<TMP_Dropdown.OptionData>();
         options.Add(new TMP_Dropdown.OptionData("None"));
-        if (animManager.animationNames.Length != 0)
+        if (animManager != null && animManager.animationNames.Length != 0)
         {
             foreach (string animName in animManager.animationNames)
             {
@@ -358,7 +358,7 @@ public class UIController : MonoBehaviour
         animationDropdown.value = 1;
 
         // If the model is playing an animation, then display the animation name if there is one 
-        if (animManager.animComponent != null && animManager.animComponent.isPlaying && animManager.animComponent.clip != null)
+        if (animManager != null && animManager.animComponent != null && animManager.animComponent.isPlaying && animManager.animComponent.clip != null)
         {
             // FindIndex starts at 0, but index 0 always holds "None", so a clip name is matched
             // only from index 1 onward. A playing clip whose name is not in animationNames gives

@@ -168,6 +168,11 @@ public class UIController : MonoBehaviour
 
     bool isCursorOverUI;
 
+    /// <summary>
+    /// The colours the images darkened by DarkenImageColor had before, to restore them
+    /// </summary>
+    readonly Dictionary<Image, Color> undarkenedImageColors = new Dictionary<Image, Color>();
+
     private void Awake()
     {
         // The last instance to wake takes the static reference, and it is never cleared in this
@@ -744,8 +749,8 @@ public class UIController : MonoBehaviour
             if (value)
             {
                 // The child named "Background" is never recoloured. Any other child darkens by 50%
-                // toward black on each disabling call.
-                if (image.gameObject.name != "Background")
+                // toward black once, until it is restored.
+                if (image.gameObject.name != "Background" && undarkenedImageColors.TryAdd(image, image.color))
                 {
                     // Blend the color of the Image with black
                     image.color = Color.Lerp(image.color, Color.black, 0.5f);
@@ -753,11 +758,11 @@ public class UIController : MonoBehaviour
             }
             else
             {
-                if (image.gameObject.name != "Background")
+                if (image.gameObject.name != "Background" && undarkenedImageColors.Remove(image, out Color color))
                 {
 
-                    // Set the color of the Image to white
-                    image.color = Color.Lerp(image.color, Color.white, 1f);
+                    // Set the color of the Image back to the one it had before darkening
+                    image.color = color;
                 }
             }
         }

@@ -190,7 +190,7 @@ namespace MireVio.Tests
         }
 
         [Fact]
-        public void CancelledPickerLoadsNothingAndKeepsImportEnabled()
+        public void CancelledPickerOrUnreadableFileLoadsNothingAndKeepsImportEnabled()
         {
             Start(legacy: true);
             Run("wait 10", "click ImportButton", "", "wait 5");
@@ -201,6 +201,15 @@ namespace MireVio.Tests
             Assert.False(Shown("ModelEnvironmentPanel"));
             Assert.Equal(0, Object("ModelHolder", 0).transform.childCount);
             Assert.Equal(0, Object("ModelHolder", 1).transform.childCount);
+
+            Import(Model("broken.gltf"));
+            Assert.Contains(Logs, l => l.StartsWith("An error occurred while loading your Model"));
+            Assert.True(Get<Button>("ImportButton").interactable);
+            Assert.False(Shown("LoadingPanel"));
+            Assert.Equal(0, Object("ModelHolder", 0).transform.childCount);
+
+            Import(Model("static.gltf"));
+            Assert.True(Shown("static", 1));
         }
 
         [Fact]

@@ -271,6 +271,16 @@ public class MV_LoadModel : MonoBehaviour
     private void OnError(IContextualizedError obj)
     {
         Debug.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}");
+
+        // Ends the load as OnMaterialsLoad does, so another model can be loaded
+        if (!isLkg)
+        {
+            uiController.ToggleLoadingPanel("NONE");
+        }
+        if (_loadModelButton != null)
+        {
+            _loadModelButton.interactable = true;
+        }
     }
 
     private void OnProgress(AssetLoaderContext assetLoaderContext, float progress)
@@ -311,6 +321,12 @@ public class MV_LoadModel : MonoBehaviour
         if (_loadModelButton != null)
         {
             _loadModelButton.interactable = true;
+        }
+
+        // A model that could not be loaded has nothing to list
+        if (assetLoaderContext.RootGameObject == null)
+        {
+            return;
         }
 
         // Add the name of the GameObject to the dropdown

@@ -418,17 +418,17 @@ public class UIController : MonoBehaviour
     /// </summary>
     public void ChangeSpotlightIntensity()
     {
+        // A slider value of 0 to 100 maps to an intensity from 0 to 5. For example, 60 gives
+        // 3. The local light changes whether or not ipc is assigned.
+        float lightMap = MapValue(lightIntensitySlider.value, 0, 100, 0, 5);
         if (ipc != null)
         {
-            // A slider value of 0 to 100 maps to an intensity from 0 to 5. For example, 60 gives
-            // 3. The local light changes only when ipc is assigned.
-            float lightMap = MapValue(lightIntensitySlider.value, 0, 100, 0, 5);
             string data = "SetLightIntensity:" + lightMap;
             ipc.SendData(data);
-            if (environment != null)
-            {
-                environment.SetLightIntensity(lightMap);
-            }
+        }
+        if (environment != null)
+        {
+            environment.SetLightIntensity(lightMap);
         }
 
         MatchLightingTextToSlider();

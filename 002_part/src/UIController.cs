@@ -121,21 +121,21 @@ public class UIController : MonoBehaviour
     /*changes the light intensity every time the value on the slider is changed*/
     public void ChangeSpotlightIntensity()
     {
+        // map the value from the slider to fit a range from 0-5
+        float mapped = MapValue(lightIntensitySlider.value, 0, 100, 0, 5);
         if (ipc != null)
         {
-            // map the value from the slider to fit a range from 0-5
-            float mapped = MapValue(lightIntensitySlider.value, 0, 100, 0, 5);
             // create the message string
             string setLightIntensityMessage = "SetLightIntensity:" + mapped.ToString();
             // send it to the other process
             ipc.SendData(setLightIntensityMessage);
-            // update the environment here too for non dual instances
-            if (environment != null)
-            {
-                // Applied locally as well so the light changes even when no second process is
-                // running.
-                environment.SetLightIntensity(mapped);
-            }
+        }
+        // update the environment here too for non dual instances
+        if (environment != null)
+        {
+            // Applied locally as well so the light changes even when no second process is
+            // running.
+            environment.SetLightIntensity(mapped);
         }
         MatchTextToSlider();
     }

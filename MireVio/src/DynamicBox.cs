@@ -243,41 +243,41 @@ public class DynamicBox : MonoBehaviour
         // exact positions.
         Vector3[] worldVerts = ConvertLocalToWorldVerts(backWall);
 
-        Vector3[] newLocalVerts = ConvertLocalToWorldVerts(leftWall);
+        Vector3[] newWorldVerts = ConvertLocalToWorldVerts(leftWall);
         // The left wall's far column (x index 2) is pinned to the back wall's left column (0, 3,
         // 6).
-        newLocalVerts[8] = worldVerts[6];
-        newLocalVerts[5] = worldVerts[3];
-        newLocalVerts[2] = worldVerts[0];
-        leftMesh.vertices = ConvertWorldToLocalVerts(leftWall, newLocalVerts);
+        newWorldVerts[8] = worldVerts[6];
+        newWorldVerts[5] = worldVerts[3];
+        newWorldVerts[2] = worldVerts[0];
+        leftMesh.vertices = ConvertWorldToLocalVerts(leftWall, newWorldVerts);
         leftMesh.RecalculateBounds();
         leftMesh.RecalculateNormals();
 
-        newLocalVerts = ConvertLocalToWorldVerts(rightWall);
+        newWorldVerts = ConvertLocalToWorldVerts(rightWall);
         // The right wall's near-zero column is its x index 0, which is pinned to the back wall's
         // right column (2, 5, 8).
-        newLocalVerts[6] = worldVerts[8];
-        newLocalVerts[3] = worldVerts[5];
-        newLocalVerts[0] = worldVerts[2];
-        rightMesh.vertices = ConvertWorldToLocalVerts(rightWall, newLocalVerts);
+        newWorldVerts[6] = worldVerts[8];
+        newWorldVerts[3] = worldVerts[5];
+        newWorldVerts[0] = worldVerts[2];
+        rightMesh.vertices = ConvertWorldToLocalVerts(rightWall, newWorldVerts);
         rightMesh.RecalculateBounds();
         rightMesh.RecalculateNormals();
 
-        newLocalVerts = ConvertLocalToWorldVerts(floor);
+        newWorldVerts = ConvertLocalToWorldVerts(floor);
         // The floor's far row (6, 7, 8) is pinned to the back wall's bottom row (0, 1, 2).
-        newLocalVerts[6] = worldVerts[0];
-        newLocalVerts[7] = worldVerts[1];
-        newLocalVerts[8] = worldVerts[2];
-        bottomMesh.vertices = ConvertWorldToLocalVerts(floor, newLocalVerts);
+        newWorldVerts[6] = worldVerts[0];
+        newWorldVerts[7] = worldVerts[1];
+        newWorldVerts[8] = worldVerts[2];
+        bottomMesh.vertices = ConvertWorldToLocalVerts(floor, newWorldVerts);
         bottomMesh.RecalculateBounds();
         bottomMesh.RecalculateNormals();
-        newLocalVerts = ConvertLocalToWorldVerts(ceiling);
+        newWorldVerts = ConvertLocalToWorldVerts(ceiling);
         // The ceiling was built with its far edge first, so its bottom row (0, 1, 2) is pinned to
         // the back wall's top row (6, 7, 8).
-        newLocalVerts[0] = worldVerts[6];
-        newLocalVerts[1] = worldVerts[7];
-        newLocalVerts[2] = worldVerts[8];
-        topMesh.vertices = ConvertWorldToLocalVerts(ceiling, newLocalVerts);
+        newWorldVerts[0] = worldVerts[6];
+        newWorldVerts[1] = worldVerts[7];
+        newWorldVerts[2] = worldVerts[8];
+        topMesh.vertices = ConvertWorldToLocalVerts(ceiling, newWorldVerts);
         topMesh.RecalculateBounds();
         topMesh.RecalculateNormals();
 

@@ -6,8 +6,8 @@ using UnityEngine.SceneManagement;
 public class LKGViewController : MonoBehaviour
 {
     DualMonitorApplicationManager manager;
-    DualMonitorApplicationBaseIPC iPC;
-    UIController uIController;
+    DualMonitorApplicationBaseIPC dma;
+    UIController uiController;
 
     private void Awake()
     {
@@ -23,8 +23,8 @@ public class LKGViewController : MonoBehaviour
     private async void Start()
     {
         manager = GetComponent<DualMonitorApplicationManager>();
-        iPC = FindAnyObjectByType<DualMonitorApplicationBaseIPC>();
-        uIController = FindAnyObjectByType<UIController>();
+        dma = FindAnyObjectByType<DualMonitorApplicationBaseIPC>();
+        uiController = FindAnyObjectByType<UIController>();
 
         // Display count is only valid after calibrations load, so launching waits for them.
         if (LKGDisplaySystem.IsLoading)
@@ -51,7 +51,7 @@ public class LKGViewController : MonoBehaviour
         // not shown.
         if (LKGDisplaySystem.LKGDisplayCount > 0)
         {
-            uIController.ToggleLoadingPanel(UIController.LoadStatus.LKGVIEW);
+            uiController.ToggleLoadingPanel(UIController.LoadStatus.LKGVIEW);
             manager.StartProcess();
             Debug.Log("relaunch new process");
         }

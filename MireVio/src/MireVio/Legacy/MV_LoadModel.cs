@@ -155,11 +155,11 @@ public class MV_LoadModel : MonoBehaviour
                 Debug.Log(messagePlayAnimation);
                 // Uses the manager of the currently active model, so both windows must keep the
                 // same child order in modelHolder.
-                MV_AnimationManager MV_AnimationManager = modelHolder.GetChild(currentModel).GetComponent<MV_AnimationManager>();
-                Debug.Log(MV_AnimationManager);
-                MV_AnimationManager.PlayAnimation(messagePlayAnimation.animName, ipc, isLkg);
+                MV_AnimationManager animationManager = modelHolder.GetChild(currentModel).GetComponent<MV_AnimationManager>();
+                Debug.Log(animationManager);
+                animationManager.PlayAnimation(messagePlayAnimation.animName, ipc, isLkg);
                 // Clip is null after "None", which throws here and lands in the catch below.
-                uiController.animationTotalTime.text = MV_AnimationManager.animComponent.clip.length.ToString();
+                uiController.animationTotalTime.text = animationManager.animComponent.clip.length.ToString();
             }
             else if (messageObject.type == MessageSet3DCursorActive.typeName)
             {
@@ -219,8 +219,8 @@ public class MV_LoadModel : MonoBehaviour
         // Lets the file picker be called synchronously so the chosen path is returned directly.
         Singleton<FileBrowser>.Instance.AllowSyncCalls = true;
 
-        string[] array = new string[] { "fbx", "obj", "gltf", "glb", "stl", "ply", "3mf", "dae", "zip" };
-        ExtensionFilter loadModelFilter = new ExtensionFilter("", array);
+        string[] extensions = new string[] { "fbx", "obj", "gltf", "glb", "stl", "ply", "3mf", "dae", "zip" };
+        ExtensionFilter loadModelFilter = new ExtensionFilter("", extensions);
 
         // Reset so only a load started from the picker is forwarded to the other window.
         shouldOpenModelIPC = false;

@@ -332,18 +332,18 @@ public class UIController : MonoBehaviour
         {
             // Rounding up keeps the total from showing less than the real length; for example,
             // 61.2 becomes 62, shown as 01:02.
-            int timeInMilSeconds = (int)System.Math.Ceiling(value);
-            mins = timeInMilSeconds / 60;
-            seconds = timeInMilSeconds % 60;
+            int timeInSeconds = (int)System.Math.Ceiling(value);
+            mins = timeInSeconds / 60;
+            seconds = timeInSeconds % 60;
         }
         // get current time
         else if (!ceil)
         {
             // Rounding down means the current time reaches a whole second only once it has
             // actually passed; for example, 59.9 is shown as 00:59.
-            int timeInMilSeconds = (int) System.Math.Floor(value);
-            mins = timeInMilSeconds / 60;
-            seconds = timeInMilSeconds % 60;
+            int timeInSeconds = (int) System.Math.Floor(value);
+            mins = timeInSeconds / 60;
+            seconds = timeInSeconds % 60;
         }
         return string.Format("{0:D2}:{1:D2}", mins, seconds);
     }

@@ -16,14 +16,14 @@ namespace MireVio.ModelViewer
 
         public static string[] GetOSFileFilterArray(string[] fileExtensions)
         {
-            string[] array = new string[fileExtensions.Length];
-            for (int i = 0; i < array.Length; i++)
+            string[] filterArray = new string[fileExtensions.Length];
+            for (int i = 0; i < filterArray.Length; i++)
             {
                 // Drops the first character of each extension, so ".fbx" becomes "fbx". An empty
                 // string here throws, so every entry needs at least one character.
-                array[i] = fileExtensions[i].Substring(1);
+                filterArray[i] = fileExtensions[i].Substring(1);
             }
-            return array;
+            return filterArray;
         }
 
         /// <summary>
@@ -42,11 +42,11 @@ namespace MireVio.ModelViewer
         public static bool SupportsFileExtension(this IModelAssetLoader system, string fileExtension)
         {
             string[] supportedFileExtensions = system.SupportedFileExtensions;
-            string text = fileExtension.ToLower();
+            string lowerFileExtension = fileExtension.ToLower();
 
             foreach (string extension in supportedFileExtensions)
             {
-                if (extension.ToLower() == text)
+                if (extension.ToLower() == lowerFileExtension)
                 {
                     return true;
                 }

@@ -92,7 +92,7 @@ public class MV_MouseInputPasser : MonoBehaviour
             // Every IPC message reaches this handler, including non-JSON text; parse failures are
             // swallowed by the empty catch.
             MV_LoadModel.MessageObject messageObject = JsonUtility.FromJson<MV_LoadModel.MessageObject>(message);
-            if (messageObject.type == "MessageInputData")
+            if (messageObject.type == MessageInputData.typeName)
             {
                 MessageInputData data = JsonUtility.FromJson<MessageInputData>(messageObject.data);
                 OrbitControl.Input._mousePosition = data._mousePosition;

@@ -45,7 +45,7 @@ public class MV_OrbitSync : MonoBehaviour
             if (!isLkg)
             {
                 MV_LoadModel.MessageObject messageObject = JsonUtility.FromJson<MV_LoadModel.MessageObject>(message);
-                if (messageObject.type == "MessageOrbitSync")
+                if (messageObject.type == MessageOrbitSync.typeName)
                 {
                     MessageOrbitSync orbitSync = JsonUtility.FromJson<MessageOrbitSync>(messageObject.data);
                     transform.position = orbitSync.position;

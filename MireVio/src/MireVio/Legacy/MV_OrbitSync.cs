@@ -78,7 +78,7 @@ public class MV_OrbitSync : MonoBehaviour
                 MV_LoadModel.MessageObject recievedMessage = JsonUtility.FromJson<MV_LoadModel.MessageObject>(message);
 
                 /*if the message is a messageorbitsync*/
-                if (recievedMessage.type == "MessageOrbitSync")
+                if (recievedMessage.type == MessageOrbitSync.typeName)
                 {
                     // parses the jsonstring of the MessageOrbitSyng into the messageorbitsync object to be easily read.
                     MessageOrbitSync messageObject = JsonUtility.FromJson<MessageOrbitSync>(recievedMessage.data);
@@ -114,10 +114,6 @@ public class MV_OrbitSync : MonoBehaviour
         public Vector3 position;
         public float size;
 
-        /// <summary>
-        /// Must equal the string compared in MessageReceived, or received orbit messages are
-        /// silently skipped.
-        /// </summary>
         public const string typeName = "MessageOrbitSync";
 
         /* converst the message object to a message serialized string that can be sent*/

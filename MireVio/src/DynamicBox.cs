@@ -166,13 +166,13 @@ public class DynamicBox : MonoBehaviour
         for (int y = 0; y < vertexCountY; y++)
         {
             // Subdivision counts of zero would divide by zero here, so both must be at least 1.
-            float vy = (float)y / (float)subdivisionsY;
+            float vy = (float)y / subdivisionsY;
             Vector3 leftInterp = Vector3.Lerp(bottomLeft, topLeft, vy);
             Vector3 rightInterp = Vector3.Lerp(bottomRight, topRight, vy);
 
             for (int x = 0; x < vertexCountX; x++)
             {
-                float vx = (float)x / (float)subdivisionsX;
+                float vx = (float)x / subdivisionsX;
                 // Vertices are stored row by row from the bottom, so index = y * vertexCountX + x.
                 vertices[(y * vertexCountX) + x] = Vector3.Lerp(leftInterp, rightInterp, vx);
                 uv[(y * vertexCountX) + x] = new Vector2(vx, vy);

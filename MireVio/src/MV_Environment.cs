@@ -51,7 +51,7 @@ public class MV_Environment : MonoBehaviour
     private float hgCameraAspect;
     [SerializeField]
     private float hgFocalPlane;
-    private MireVio.ModelViewer.IModelViewer modelViewer;
+    private IModelViewer modelViewer;
     private DualMonitorApplicationBaseIPC dma;
     private InterProcessCommunicator ipc;
     private float spotLightInitialRange;
@@ -71,7 +71,7 @@ public class MV_Environment : MonoBehaviour
             dma.ipc.OnMessageReceived += ReceiveMessage;
         }
 
-        modelViewer = MireVio.ModelViewer.ServiceLocatorExtensions.GetSystemInCurrentScene<MireVio.ModelViewer.IModelViewer>(MireVio.ModelViewer.ServiceLocator.Default, gameObject.scene);
+        modelViewer = ServiceLocator.Default.GetSystemInCurrentScene<IModelViewer>(gameObject.scene);
         modelViewer.onModelLoaded += OnModelLoaded;
 
         if (spotLight != null)
@@ -226,7 +226,7 @@ public class MV_Environment : MonoBehaviour
         }
     }
 
-    private void OnModelLoaded(MireVio.ModelViewer.ModelLoadResults model)
+    private void OnModelLoaded(ModelLoadResults model)
     {
         ResetModelAndCameraPosition();
     }

@@ -60,35 +60,35 @@ public class MV_LoadModel : MonoBehaviour
         /// Wraps the JSON of this message inside a type/data envelope; receivers parse the envelope
         /// first and then the data by type.
         /// </summary>
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     public class MessagePlayAnimation
     {
         public string animName;
         public const string typeName = "MessagePlayAnimation";
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     public class MessageSet3DCursorActive
     {
         public bool active;
         public const string typeName = "MessageSet3DCursorActive";
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     public class MessageSetPostProcessingActive
     {
         public bool active;
         public const string typeName = "MessageSetPostProcessingActive";
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     public class MessageSetModelActive
     {
         public int modelIndex;
         public const string typeName = "MessageSetModelActive";
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     /// <summary>
@@ -366,9 +366,7 @@ public class MV_LoadModel : MonoBehaviour
             if (HologramCamera.Instance != null)
             {
                 //calculate bounds
-                var hologramCamera = MireVio.HologramCamera.Instance;
                 var bounds = _loadedGameObject.CalculateBounds();
-                var size = bounds.extents.magnitude;
 
                 // Second normalisation; after the one above this should leave the scale at about
                 // 10.

@@ -39,7 +39,7 @@ public class MV_MouseInputPasser : MonoBehaviour
             public TouchPhase phase;
         }
         public const string typeName = "MessageInputData";
-        public string AsMessageObjectString() { return JsonUtility.ToJson(new MV_LoadModel.MessageObject() { type = typeName, data = JsonUtility.ToJson((this)) }); }
+        public string AsMessageObjectString() { return JsonUtility.ToJson(new MV_LoadModel.MessageObject() { type = typeName, data = JsonUtility.ToJson(this) }); }
     }
 
     public void OnPointerEnter(BaseEventData data)

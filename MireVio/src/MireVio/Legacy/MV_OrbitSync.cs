@@ -53,7 +53,7 @@ public class MV_OrbitSync : MonoBehaviour
             {
                 rotation = transform.rotation,
                 position = transform.position,
-                size = MireVio.HologramCamera.Instance.CameraProperties.Size
+                size = HologramCamera.Instance.CameraProperties.Size
             };
             /* converts the message object to a message serialized string that can be sent*/
             string messageString = message.AsMessageObjectString();
